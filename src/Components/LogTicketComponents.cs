@@ -44,7 +44,7 @@ public class LogTicketComponents : BaseMvcComponent
         };
         if (string.IsNullOrEmpty(model.ViewPath))
         {
-            return View("~/Views/PortalModules/TicketDetails/Log/ActivityLog.cshtml", viewModel);
+            return View("~/Views/PortalModules/TicketDetails/LogTicket/ActivityLog.cshtml", viewModel);
         }
         return View(model.ViewPath, viewModel);
      }
