@@ -9,12 +9,10 @@ namespace GALREVAN.Communication.Entities
 {
     public class CommentEntity
     {
-        public Guid Id { get; set; }
         public Guid ObjectId { get; set; }
         public string? Message { get; set; }
         public string? Userdisplay { get; set; }
         public bool IsPublish { get; set; }
-        public Guid CreatedByUserId { get; set; }
         public DateTime? CreatedOnDate { get; set; }
     }
 }
@@ -42,8 +40,6 @@ namespace GALREVAN.Communication.Business
 
         public Task<CommentEntity?> SaveAsync(Guid applicationId, CommentEntity comment, RequestUser actor)
         {
-            comment.Id = Guid.NewGuid();
-            comment.CreatedByUserId = actor.UserId;
             comment.CreatedOnDate = DateTime.Now;
             lock (_comments)
             {

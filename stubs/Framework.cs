@@ -55,7 +55,6 @@ namespace GALREVAN.Framework.Business
     /// <summary>Who acts in a service call.</summary>
     public class RequestUser
     {
-        public Guid ApplicationId { get; set; }
         public Guid UserId { get; set; }
         public string? UserName { get; set; }
         public bool IsSuperUser { get; set; }

@@ -42,7 +42,7 @@ namespace GALREVAN.Identity.Common
     public static class RequestUserUtils
     {
         public static RequestUser CreateRequestUser(Guid applicationId, Guid userId, string userName) =>
-            new() { ApplicationId = applicationId, UserId = userId, UserName = userName };
+            new() { UserId = userId, UserName = userName };
 
         public static RequestUser CreateRequestUser(UserEntity user) =>
             new() { UserId = user.Id, UserName = user.UserName };

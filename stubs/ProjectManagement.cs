@@ -28,9 +28,7 @@ namespace GALREVAN.ProjectManagement.Entities.Enums
 
     public enum PriorityEnums
     {
-        Low,
-        Normal,
-        High
+        Normal
     }
 }
 
