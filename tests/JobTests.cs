@@ -71,9 +71,12 @@ public class JobTests : IClassFixture<PortalFactory>
     private async Task<(string Code, string Id)> NewTicket(string topic)
     {
         var code = Code(await Submit(_client, "Lan", "lan@example.com", topic));
-        var page = await _client.GetStringAsync("/chi-tiet-dich-vu?code=" + code);
-        return (code, Regex.Match(page, "name=\"TicketId\" value=\"([^\"]+)\"").Groups[1].Value);
+        return (code, await TicketId(code));
     }
+
+    private async Task<string> TicketId(string code) =>
+        Regex.Match(await _client.GetStringAsync("/chi-tiet-dich-vu?code=" + code),
+            "name=\"TicketId\" value=\"([^\"]+)\"").Groups[1].Value;
 
     [Fact]
     public async Task NewTicketFormShowsServicesProjectsAndError()
@@ -128,10 +131,8 @@ public class JobTests : IClassFixture<PortalFactory>
         Assert.Contains("dịch vụ Hỗ trợ email", mail);
         Assert.Contains("Hòa (hoa@example.com)", mail);
 
-        var page = await _client.GetStringAsync("/chi-tiet-dich-vu?code=" + code);
-        var id = Regex.Match(page, "name=\"TicketId\" value=\"([^\"]+)\"").Groups[1].Value;
         Assert.Equal("true", await Post("/Ticket/UpdateFormTicket",
-            new() { ["TicketId"] = id, ["Name"] = "Hòa", ["Comment"] = "Xong", ["Status"] = "Hoàn thành" }));
+            new() { ["TicketId"] = await TicketId(code), ["Name"] = "Hòa", ["Comment"] = "Xong", ["Status"] = "Hoàn thành" }));
         await WaitForMail("email-support@example.com", code, 2);
     }
 
