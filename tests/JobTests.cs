@@ -177,6 +177,10 @@ public class JobTests : IClassFixture<PortalFactory>
         Assert.Contains("<b id=\"status\">Hoàn thành</b>", detail);
         Assert.Contains("Đã chạy", detail);
 
+        form["Status"] = "";
+        Assert.Equal("true", await Post("/Ticket/UpdateFormTicket", form));
+        Assert.Contains("<b id=\"status\">Hoàn thành</b>", await _client.GetStringAsync("/chi-tiet-dich-vu?code=" + code));
+
         var log = await Post("/Ticket/RefreshLogDetails", new() { ["objectId"] = id, ["taskCode"] = code });
         Assert.Matches(@"<td>Trạng thái</td>\s*<td>Chờ xử lý</td>\s*<td>Hoàn thành</td>", log);
 
@@ -206,8 +210,18 @@ public class JobTests : IClassFixture<PortalFactory>
     }
 
     [Fact]
+    public async Task TenantWithoutTheHelpdeskProjectListsNoTickets()
+    {
+        var client = _factory.WithWebHostBuilder(b => b.UseSetting("Seed:Projects:0:Code", "KHAC")).CreateClient();
+        await Post("/Home/UserLogin", new() { ["email"] = "an.nguyen@example.com" }, client);
+        await Submit(client, "An", "an.nguyen@example.com", "Không có dự án");
+        Assert.DoesNotContain("/chi-tiet-dich-vu?code=", await client.GetStringAsync("/yeu-cau-ho-tro"));
+    }
+
+    [Fact]
     public async Task UserThatCannotBeFoundGoesToSignIn()
     {
+        Assert.Equal("/Home/UserLogin", (await _client.GetAsync("/yeu-cau-ho-tro")).Headers.Location?.OriginalString);
         var options = _factory.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>()
             .Get(CookieAuthenticationDefaults.AuthenticationScheme);
         var identity = new ClaimsIdentity(new[] { new Claim("x-userId", Guid.NewGuid().ToString()) }, "Cookies");
@@ -218,12 +232,19 @@ public class JobTests : IClassFixture<PortalFactory>
     }
 
     [Fact]
-    public async Task SendEmailsMailsTheConfirmationAndGoesToTheSuccessPage()
+    public async Task SendEmailsMailsTheConfirmationToTheTicketsSenderAndGoesToTheSuccessPage()
     {
         var (code, _) = await NewTicket("Gửi lại mail");
         var location = await Location("/Ticket/SendEmails",
             new() { ["qrModel"] = $"{{\"Code\":\"{code}\",\"Email\":\"resend@example.com\"}}" });
-        Assert.Equal($"/tao-moi-thanh-cong?Code={code}&Email=resend@example.com", location);
-        Assert.Contains("/chi-tiet-dich-vu?code=" + code, await WaitForMail("resend@example.com", code));
+        Assert.Equal($"/tao-moi-thanh-cong?Code={code}&Email=lan@example.com", location);
+        Assert.Contains("/chi-tiet-dich-vu?code=" + code, await WaitForMail("lan@example.com", code, 2));
+
+        foreach (var helper in new[] { "/Ticket/HandleSendEmail", "/Ticket/ActionRequest" })
+        {
+            var response = await _client.PostAsync(helper, new FormUrlEncodedContent(new Dictionary<string, string>
+                { ["Email"] = "lan@example.com", ["toEmail"] = "lan@example.com", ["templateEmail"] = "_EmailTemplate.html" }));
+            Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+        }
     }
 }

@@ -41,7 +41,7 @@ public class TicketsManagerComponent : BaseMvcComponent
         var project = await _projectService.FindByCodeAsync(appId, "HTKH", systemAccount);
          var pagination = ToPagination(
             AutoMapperUtils.AutoMap<PmTask, TaskViewModel>(
-                (await _taskService.ListAllAsync(appId, taskQuery)).Where(m => m.CreatedByUserId == projectManagementViewModel.User.UserId 
+                (await _taskService.ListAllAsync(appId, taskQuery)).Where(m => project != null && m.CreatedByUserId == projectManagementViewModel.User.UserId 
                                                                                && m.ProjectId ==
                                                                                project!.Id).ToList()),
             projectManagementViewModel.CurrentPage, 5);

@@ -137,9 +137,9 @@ public class TicketController : BaseMvcController
                 var project =
                     await _projectService.FindByCodeAsync(appId, "HTKH", anonymousActor);
                 _logger.LogDebug("UserId: {0}", anonymousActor.UserId);
-                _logger.LogDebug("Project Code: {0}", project.Code);
-                _logger.LogDebug("Project Id: {0}", project.Id);
-                _logger.LogDebug("Project Name: {0}", project.Name);
+                _logger.LogDebug("Project Code: {0}", project?.Code);
+                _logger.LogDebug("Project Id: {0}", project?.Id);
+                _logger.LogDebug("Project Name: {0}", project?.Name);
 
                 var task = await CreateTask(viewModel, idTemp, appId, "HTKH");
                 _logger.LogDebug("Task Code: {0}", task.Code);
@@ -218,7 +218,7 @@ public class TicketController : BaseMvcController
     public async Task<IActionResult> ListTicketAsync(TicketsQueryModel queryModel)
     {
         var appId = queryModel.ApplicationId != Guid.Empty ? queryModel.ApplicationId : GetApplicationId();
-        var userId = Guid.Parse(ItHelpdeskExtendHelper.GetClaimValue(HttpContext.User, "x-userId", ""));
+        Guid.TryParse(ItHelpdeskExtendHelper.GetClaimValue(HttpContext.User, "x-userId", ""), out var userId);
         var user = await _userService.FindAsync(appId, userId);
         if (user == null)
         {
@@ -317,8 +317,16 @@ public class TicketController : BaseMvcController
         if (!string.IsNullOrEmpty(qrModel))
         {
             qrDataModel = JsonConvert.DeserializeObject<QrDataModel>(qrModel) ?? new QrDataModel();
-            await HandleSendEmail(qrDataModel, "_EmailTemplate.html");
-            TempData["AlertMessage"] = "Hệ thống đã gửi email thông báo đến bạn, vui lòng kiểm tra hộp thư đến!";
+            var anonymousActor =
+                RequestUserUtils.CreateRequestUser(GetApplicationId(), UserConstants.AnonymousUserId, "Anonymous");
+            anonymousActor.IsSuperUser = true;
+            var ticket = await _taskService.FindByCodeAsync(GetApplicationId(), qrDataModel.Code, anonymousActor);
+            if (ticket != null)
+            {
+                qrDataModel = new QrDataModel { Code = ticket.Code, Email = GetMetadataFieldValue(ticket, "Email") };
+                await HandleSendEmail(qrDataModel, "_EmailTemplate.html");
+                TempData["AlertMessage"] = "Hệ thống đã gửi email thông báo đến bạn, vui lòng kiểm tra hộp thư đến!";
+            }
         }
 
         return RedirectToAction("UiTicketSuccess", qrDataModel);
@@ -363,7 +371,7 @@ public class TicketController : BaseMvcController
                 return false;
             }
 
-            var newStatus = PmStatusEnums.None;
+            var newStatus = requestCurrent.StatusObj;
             if (viewModel.Status == "Hoàn thành")
             {
                 newStatus = PmStatusEnums.Complete;
@@ -381,8 +389,9 @@ public class TicketController : BaseMvcController
             await SendNotificationSupportEmails(result);
             return true;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            _logger.LogError(ex, "Error when update ticket: {0}", ex.Message);
             return false;
         }
     }
@@ -631,6 +640,7 @@ public class TicketController : BaseMvcController
         return model;
     }
 
+    [NonAction]
     public async Task<string> HandleSendEmail(QrDataModel model, string templateEmail)
     {
         var appId = GetApplicationId();
@@ -663,6 +673,7 @@ public class TicketController : BaseMvcController
         return templatePath;
     }
 
+    [NonAction]
     public async Task<string> ActionRequestAsync(Guid appId, string toEmail, string subject, string emailBody)
     {
         try
