@@ -31,14 +31,14 @@ public class TicketsManagerComponent : BaseMvcComponent
         {
             ActorUser = projectManagementViewModel.User.UserId,
         };
-        var systemAccount = projectManagementViewModel.User;
-        systemAccount.IsSuperUser = true;
+        var actor = projectManagementViewModel.User;
+        actor.IsSuperUser = true;
         var taskQuery = new TaskQueryModel()
         {
             CurrentPage = 1,
             PageSize = 10000
         };
-        var project = await _projectService.FindByCodeAsync(appId, "HTKH", systemAccount);
+        var project = await _projectService.FindByCodeAsync(appId, "HTKH", actor);
          var pagination = ToPagination(
             AutoMapperUtils.AutoMap<PmTask, TaskViewModel>(
                 (await _taskService.ListAllAsync(appId, taskQuery)).Where(m => project != null && m.CreatedByUserId == projectManagementViewModel.User.UserId 
@@ -58,10 +58,10 @@ public class TicketsManagerComponent : BaseMvcComponent
     
     private static Pagination<T> ToPagination<T>(IEnumerable<T> source, int currentPage, int pageSize)
     {
-        var resData = source.Count();
+        var totalCount = source.Count();
         return new Pagination<T>(
             source.Skip((currentPage - 1) * pageSize).Take(pageSize),
-            resData,
+            totalCount,
             currentPage,
             pageSize);
     }

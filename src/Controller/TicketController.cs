@@ -100,15 +100,15 @@ public class TicketController : BaseMvcController
         var files = HttpContext.Request.Form.Files;
         var idTemp = Guid.NewGuid();
 
-        var username = User.Identity is { IsAuthenticated: true }
+        var userId = User.Identity is { IsAuthenticated: true }
             ? User.Claims.FirstOrDefault(x => x.Type == "x-userId")?.Value
             : null;
 
-        var anonymousActor = username is not null
-            ? RequestUserUtils.CreateRequestUser(await _userService.FindAsync(appId, Guid.Parse(username)))
+        var actor = userId is not null
+            ? RequestUserUtils.CreateRequestUser(await _userService.FindAsync(appId, Guid.Parse(userId)))
             : RequestUserUtils.CreateRequestUser(GetApplicationId(), UserConstants.AnonymousUserId, "Anonymous");
 
-        anonymousActor.IsSuperUser = true;
+        actor.IsSuperUser = true;
 
         try
         {
@@ -130,13 +130,13 @@ public class TicketController : BaseMvcController
                 AddSupportEmailsToTask(service, task);
                 AddUsersToTask(service, task);
 
-                resData = await _taskService.SaveAsync(appId, task, anonymousActor);
+                resData = await _taskService.SaveAsync(appId, task, actor);
             }
             else
             {
                 var project =
-                    await _projectService.FindByCodeAsync(appId, "HTKH", anonymousActor);
-                _logger.LogDebug("UserId: {0}", anonymousActor.UserId);
+                    await _projectService.FindByCodeAsync(appId, "HTKH", actor);
+                _logger.LogDebug("UserId: {0}", actor.UserId);
                 _logger.LogDebug("Project Code: {0}", project?.Code);
                 _logger.LogDebug("Project Id: {0}", project?.Id);
                 _logger.LogDebug("Project Name: {0}", project?.Name);
@@ -158,7 +158,7 @@ public class TicketController : BaseMvcController
                 task.StatusObj = TaskStatus.Pending;
                 task.MetaContentType = "Support";
                 task.FromDate = DateTime.Now;
-                resData = await _taskService.SaveAsync(appId, task, anonymousActor);
+                resData = await _taskService.SaveAsync(appId, task, actor);
 
                 if (resData != null)
                 {
@@ -253,10 +253,10 @@ public class TicketController : BaseMvcController
             var returnUrl = "/kiem-tra-tinh-trang?error=" + HttpUtility.UrlEncode(error);
             if (string.IsNullOrEmpty(error))
             {
-                var taskCode =
+                var task =
                     await _taskService.FindByCodeAsync(appId, viewModel.Code,
                         anonymousActor);
-                if (taskCode != null)
+                if (task != null)
                 {
                     returnUrl = "/chi-tiet-dich-vu?code=" + viewModel.Code;
                 }
@@ -337,16 +337,16 @@ public class TicketController : BaseMvcController
     {
         var appId = GetApplicationId();
         viewModel.Type ??= "it-helpdesk-service";
-        var username = User.Identity is { IsAuthenticated: true }
+        var userId = User.Identity is { IsAuthenticated: true }
             ? User.Claims.FirstOrDefault(x => x.Type == "x-userId")?.Value
             : null;
 
-        var anonymousActor = username is not null
-            ? RequestUserUtils.CreateRequestUser(await _userService.FindAsync(appId, Guid.Parse(username)))
+        var actor = userId is not null
+            ? RequestUserUtils.CreateRequestUser(await _userService.FindAsync(appId, Guid.Parse(userId)))
             : RequestUserUtils.CreateRequestUser(GetApplicationId(), UserConstants.AnonymousUserId, "Anonymous");
 
 
-        anonymousActor.IsSuperUser = true;
+        actor.IsSuperUser = true;
         try
         {
             if (!string.IsNullOrEmpty(viewModel.Comment))
@@ -358,14 +358,14 @@ public class TicketController : BaseMvcController
                     ObjectId = viewModel.TicketId,
                     Userdisplay = viewModel.Name
                 };
-                var resultComment = await _commentService.SaveAsync(appId, comment, anonymousActor);
+                var resultComment = await _commentService.SaveAsync(appId, comment, actor);
                 if (resultComment == null)
                 {
                     return false;
                 }
             }
 
-            var requestCurrent = await _taskService.FindAsync(appId, viewModel.TicketId, anonymousActor);
+            var requestCurrent = await _taskService.FindAsync(appId, viewModel.TicketId, actor);
             if (requestCurrent == null)
             {
                 return false;
@@ -384,7 +384,7 @@ public class TicketController : BaseMvcController
             var newTask = AutoMapperUtils.AutoMap<TaskViewModel, PmTask>(requestCurrent);
             newTask.StatusObj = newStatus;
             newTask.RootCause = viewModel.Comment;
-            var result = await _taskService.SaveAsync(appId, newTask, new List<PmTaskRelation>(), anonymousActor);
+            var result = await _taskService.SaveAsync(appId, newTask, new List<PmTaskRelation>(), actor);
 
             await SendNotificationSupportEmails(result);
             return true;
@@ -427,15 +427,15 @@ public class TicketController : BaseMvcController
                 RequestUserUtils.CreateRequestUser(GetApplicationId(), UserConstants.AnonymousUserId, "Anonymous");
             anonymousActor.IsSuperUser = true;
 
-            var status = await _taskService.FindByCodeAsync(
+            var task = await _taskService.FindByCodeAsync(
                 appId, taskCode, anonymousActor
             );
 
             var currentModel = new LogDetailsViewModel
             {
                 DetailsModel = filteredLogs,
-                CurrentStatus = ItHelpdeskExtendHelper.PmStatusEnumToString(status.StatusObj),
-                TaskViewModel = status
+                CurrentStatus = ItHelpdeskExtendHelper.PmStatusEnumToString(task.StatusObj),
+                TaskViewModel = task
             };
 
             return PartialView("~/Views/PortalModules/TicketDetails/LogTicket/ActivityLog.cshtml",
