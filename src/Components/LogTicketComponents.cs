@@ -33,7 +33,7 @@ public class LogTicketComponents : BaseMvcComponent
             {
                 UserUpdate = x.Fields
                     .FirstOrDefault(fields => fields.Key == "username").Value?.ToString() ?? "Unknown",
-                TimeUpdateLog = x.Timestamp.ToOffset(TimeSpan.FromHours(0)).DateTime,
+                TimeUpdateLog = x.Timestamp.ToOffset(TimeSpan.Zero).DateTime,
                 Detail = ItHelpdeskExtendHelper.GetLogDetails(x.Message ?? string.Empty)
             }).ToList();
         var viewModel = new LogDetailsViewModel()

@@ -43,7 +43,7 @@ public class TicketsManagerComponent : BaseMvcComponent
             AutoMapperUtils.AutoMap<PmTask, TaskViewModel>(
                 (await _taskService.ListAllAsync(appId, taskQuery)).Where(m => project != null && m.CreatedByUserId == projectManagementViewModel.User.UserId 
                                                                                && m.ProjectId ==
-                                                                               project!.Id).ToList()),
+                                                                               project.Id).ToList()),
             projectManagementViewModel.CurrentPage, 5);
         
         var resData = new TicketListViewModel

@@ -189,11 +189,11 @@ public class TicketController : BaseMvcController
         var scheme = Request.IsHttps ? "https://" : "http://";
         var host = Request.Host.Value;
         var url = $"{scheme}{host}" + "/chi-tiet-dich-vu";
-        var urlCheckStatus = $"{url}?{"code"}={HttpUtility.UrlEncode(data.Code)}";
+        var urlCheckStatus = $"{url}?code={HttpUtility.UrlEncode(data.Code)}";
         try
         {
             var qrCode = QrCode.EncodeText(urlCheckStatus, QrCode.Ecc.Medium);
-            var qrCodeImageBytes = (qrCode.ToPng(60, border: 1));
+            var qrCodeImageBytes = qrCode.ToPng(60, border: 1);
 
             var qrCodeImageBase64 = Convert.ToBase64String(qrCodeImageBytes);
 
@@ -201,7 +201,7 @@ public class TicketController : BaseMvcController
             var model = new TicketSuccessViewModel()
             {
                 QRImageURL = qrCodeImageUrl,
-                Code = data.Code != null ? data.Code.ToString() : "",
+                Code = data.Code ?? "",
                 QrDataModel = data ?? new QrDataModel()
             };
 
@@ -401,11 +401,6 @@ public class TicketController : BaseMvcController
         try
         {
             var appId = GetApplicationId();
-            if (!Guid.TryParse(objectId, out Guid id))
-            {
-                id = Guid.NewGuid();
-            }
-
             var query = new LogQueryModel
             {
                 ObjectId = objectId,
@@ -418,7 +413,7 @@ public class TicketController : BaseMvcController
                 {
                     UserUpdate = x.Fields.FirstOrDefault(fields => fields.Key == "username").Value?.ToString() ??
                                  "Unknown",
-                    TimeUpdateLog = x.Timestamp.ToOffset(TimeSpan.FromHours(0)).DateTime,
+                    TimeUpdateLog = x.Timestamp.ToOffset(TimeSpan.Zero).DateTime,
                     Detail = ItHelpdeskExtendHelper.GetLogDetails(x.Message ?? string.Empty)
                 })
                 .ToList();
@@ -647,7 +642,7 @@ public class TicketController : BaseMvcController
         var scheme = Request.IsHttps ? "https://" : "http://";
         var host = Request.Host.Value;
         var url = $"{scheme}{host}" + "/chi-tiet-dich-vu";
-        var urlCheckStatus = $"{url}?{"code"}={HttpUtility.UrlEncode(model.Code)}";
+        var urlCheckStatus = $"{url}?code={HttpUtility.UrlEncode(model.Code)}";
         var toEmail = model.Email;
         const string subject = "HỆ THỐNG HỖ TRỢ KHÁCH HÀNG GỬI PHẢN HỒI";
         var templatePath = Path.Combine(_webHostEnvironment.WebRootPath, templateEmail);
